@@ -206,8 +206,8 @@ public partial class InstallViewModel : ObservableObject
     /// </summary>
     private async Task<string?> DownloadNefconAsync(string destinationDir)
     {
-        const string nefconReleaseUrl =
-            "https://api.github.com/repos/nefarius/nefcon/releases/latest";
+        var nefconReleaseUrl =
+            $"{GitHubService.ApiRoot}/repos/nefarius/nefcon/releases/latest";
 
         try
         {

@@ -8,6 +8,8 @@ public partial class MonitorConfigPage : Page
 {
     public MonitorConfigViewModel ViewModel { get; }
 
+    public IEnumerable<string> PresetLabels => ViewModel.PresetResolutions.Select(p => p.Label);
+
     public MonitorConfigPage(MonitorConfigViewModel viewModel)
     {
         ViewModel = viewModel;

@@ -1,0 +1,7 @@
+using EasyVirtualDisplayController.Services.Interfaces;
+
+namespace EasyVirtualDisplayController.Services;
+
+public class ElevationService : IElevationService
+{
+}

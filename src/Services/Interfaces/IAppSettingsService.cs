@@ -1,0 +1,10 @@
+using EasyVirtualDisplayController.Models;
+
+namespace EasyVirtualDisplayController.Services.Interfaces;
+
+public interface IAppSettingsService
+{
+    AppSettings Current { get; }
+    AppSettings Load();
+    void Save();
+}

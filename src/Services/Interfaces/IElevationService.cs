@@ -1,0 +1,5 @@
+namespace EasyVirtualDisplayController.Services.Interfaces;
+
+public interface IElevationService
+{
+}

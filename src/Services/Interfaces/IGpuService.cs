@@ -1,0 +1,8 @@
+using EasyVirtualDisplayController.Models;
+
+namespace EasyVirtualDisplayController.Services.Interfaces;
+
+public interface IGpuService
+{
+    IReadOnlyList<GpuInfo> GetGpus();
+}

@@ -1,0 +1,6 @@
+namespace EasyVirtualDisplayController.Services.Interfaces;
+
+public interface ILocalizationService
+{
+    void SetLanguage(string languageCode);
+}

@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace EasyVirtualDisplayController.Services.Interfaces;
+
+public interface INavigationService
+{
+    void SetFrame(Frame frame);
+    void NavigateTo(Type pageType);
+}

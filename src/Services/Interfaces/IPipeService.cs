@@ -1,0 +1,7 @@
+namespace EasyVirtualDisplayController.Services.Interfaces;
+
+public interface IPipeService
+{
+    Task<bool> PingAsync();
+    Task<string?> ReloadDriverAsync();
+}

@@ -1,0 +1,10 @@
+using EasyVirtualDisplayController.Models;
+
+namespace EasyVirtualDisplayController.Services.Interfaces;
+
+public interface ISettingsService
+{
+    VddSettings CurrentSettings { get; }
+    VddSettings Load();
+    void Save(VddSettings settings);
+}

@@ -1,0 +1,8 @@
+namespace EasyVirtualDisplayController.Services.Interfaces;
+
+public interface ISystemTrayService : IDisposable
+{
+    event EventHandler? ShowMainWindowRequested;
+    event EventHandler? ExitRequested;
+    void Initialize();
+}
