@@ -18,7 +18,7 @@ public class AppTests : TestEnvironment
     }
 
     [Fact]
-    public void AppSettings_SaveAndLoad_UnreadableFileGivesDefaults()
+    public void AppSettings_SaveAndLoad_UnreadableFileGivesDefaults_UnwritableFileThrows()
     {
         // LocalApplicationData is $XDG_DATA_HOME here, read when AppSettingsService is first used.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", TempDir);
@@ -31,8 +31,14 @@ public class AppTests : TestEnvironment
         Assert.Equal(30, loaded.TargetFps);
         Assert.Equal("de", loaded.SelectedLanguage);
 
-        File.WriteAllText(Path.Combine(TempDir, "EasyVirtualDisplayController", "settings.json"), "{ not json");
+        var settingsPath = Path.Combine(TempDir, "EasyVirtualDisplayController", "settings.json");
+        File.WriteAllText(settingsPath, "{ not json");
         Assert.Equal(60, new AppSettingsService().Load().TargetFps);
+
+        // A path that can't be written fails the save rather than passing it as saved.
+        File.Delete(settingsPath);
+        Directory.CreateDirectory(settingsPath);
+        Assert.Throws<IOException>(() => service.Save());
     }
 
     [Fact]

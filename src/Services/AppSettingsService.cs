@@ -53,8 +53,10 @@ public class AppSettingsService : IAppSettingsService
             var json = JsonSerializer.Serialize(Current, JsonOptions);
             File.WriteAllText(SettingsPath, json);
         }
-        catch
+        catch (Exception ex)
         {
+            // Rethrown so the caller does not take the settings as saved.
+            throw new IOException($"Could not save settings to {SettingsPath}", ex);
         }
     }
 }

@@ -277,6 +277,8 @@ public partial class InstallViewModel : ObservableObject
                     exeEntry.ExtractToFile(extractedExe, overwrite: true);
                 }
 
+                // The open archive holds the ZIP, so it is closed before the delete.
+                archive.Dispose();
                 try { File.Delete(zipPath); } catch { }
 
                 return extractedExe;
